@@ -45,7 +45,7 @@ namespace CPMUtility
             // 
             this.label9.Location = new System.Drawing.Point(18, 21);
             this.label9.Name = "label9";
-            this.label9.Size = new System.Drawing.Size(64, 15);
+            this.label9.Size = new System.Drawing.Size(80, 15);
             this.label9.Text = "Digital Input";
             // 
             // dataGridView2
@@ -54,6 +54,8 @@ namespace CPMUtility
             this.dataGridView2.Location = new System.Drawing.Point(12, 36);
             this.dataGridView2.Name = "dataGridView2";
             this.dataGridView2.Size = new System.Drawing.Size(378, 284);
+            // The rows are readings only, so the grid is read-only.
+            this.dataGridView2.ReadOnly = true;
             this.dataGridView2.TabIndex = 74;
             // 
             // Btn_SendStopMsg

@@ -52,7 +52,7 @@ namespace CPMUtility
             // 
             this.label8.Location = new System.Drawing.Point(18, 21);
             this.label8.Name = "label8";
-            this.label8.Size = new System.Drawing.Size(71, 15);
+            this.label8.Size = new System.Drawing.Size(80, 15);
             this.label8.Text = "PWM Output";
             // 
             // get_status
