@@ -670,9 +670,13 @@ namespace CPMUtility
             placed = lists;
             if (page != null)
                 page.Controls.AddRange(lists);
-            Tab_Page.TabPages.Clear();
-            if (page != null)
+            // The new page goes in before the old one leaves, so the tab control is never left
+            // without the page it had selected.
+            if (page != null && !Tab_Page.TabPages.Contains(page))
                 Tab_Page.TabPages.Add(page);
+            Tab_Page.SelectedTab = page;
+            foreach (TabPage old in Tab_Page.TabPages.Cast<TabPage>().Where(p => p != page).ToArray())
+                Tab_Page.TabPages.Remove(old);
         }
 
         private void Timer_Event_Tick(object sender, EventArgs e)

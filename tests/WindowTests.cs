@@ -47,6 +47,14 @@ namespace CPMUtility.Tests
                 Assert.IsType<CAN2054>(ui.Shown);
                 Assert.Equal(5, ui.Form.API.NodeNo);
                 Assert.Equal("off", ui.Find<Button>("btn_DO1").Text);
+
+                // Leaving a page whose input grid is filling must not break the tab control.
+                ui.Click("Btn_SendCANMsg");
+                Ui.Pump(1200);
+                ui.Select(9, "CAN-2060C");
+                Assert.IsType<CAN2060>(ui.Shown);
+                ui.Select(5, "CAN-2054C");
+                ui.Click("Btn_SendStopMsg");
             }
         }
     }
