@@ -8,10 +8,11 @@ namespace CPMUtility
     /// <summary>
     /// Tab page for an 8-channel analog input module: it writes a channel's input range, turns
     /// the module's timed reports on or off, and plots the channel on a 60-sample chart.
+    /// CAN2019 and CAN2026 are this page with their own range list and channel count.
     /// </summary>
     internal class CAN2017 : TabPage
     {
-        CPMUtility MForm;
+        protected CPMUtility MForm;
         Graphics g;
         Pen p;
         /// <summary>
@@ -20,18 +21,49 @@ namespace CPMUtility
         Bitmap img = new Bitmap(328, 190);
         int count = 0;
         float VoltLast;
-        float v_max = 10;
-        float v_min = -10;
-        string unit = " V";
+        float v_max;
+        float v_min;
+        string unit;
         /// <summary>
-        /// Channel 0..7 taken at Start; the timer plots this one.
+        /// Channel taken at Start; the timer plots this one.
         /// </summary>
         int channel = 0;
 
-        // Range codes in the order of comboBox1, with the full scale and unit of each.
-        static readonly byte[] RangeCode = { 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D };
-        static readonly float[] RangeMax = { 10, 5, 1, 500, 150, 20 };
-        static readonly string[] RangeUnit = { " V", " V", " V", " mV", " mV", " mA" };
+        /// <summary>
+        /// A page's input ranges in the order of comboBox1: the entry's text, the code written to
+        /// 0x2004, and the chart's top, bottom and unit.
+        /// </summary>
+        protected class Ranges
+        {
+            public string[] Text;
+            public byte[] Code;
+            public float[] Max;
+            public float[] Min;
+            public string[] Unit;
+            /// <summary>
+            /// The entry comboBox1 shows first.
+            /// </summary>
+            public int Default;
+        }
+
+        /// <summary>
+        /// CAN2017's ranges, also CAN2026's: each is -full scale to +full scale.
+        /// </summary>
+        protected static readonly Ranges VoltRanges = new Ranges
+        {
+            Text = new[] { "08h:-10 to +10V", "09h:-5 to +5V", "0Ah:-1 to +1V", "0Bh:-500 to +500mV", "0Ch:-150 to +150mV", "0Dh:-20 to +20mA" },
+            Code = new byte[] { 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D },
+            Max = new float[] { 10, 5, 1, 500, 150, 20 },
+            Min = new float[] { -10, -5, -1, -500, -150, -20 },
+            Unit = new[] { " V", " V", " V", " mV", " mV", " mA" },
+            Default = 0
+        };
+
+        readonly Ranges ranges;
+        /// <summary>
+        /// Number of inputs. They come four to a TPDO, from TPDO2 (0x1801) on.
+        /// </summary>
+        readonly int channels;
 
         TextBox textBox3;
         Label label9;
@@ -49,8 +81,17 @@ namespace CPMUtility
         /// </summary>
         Label[] label_Y = new Label[9];
 
-        public CAN2017(CPMUtility main_form)
+        public CAN2017(CPMUtility main_form) : this(main_form, VoltRanges, 8)
         {
+        }
+
+        protected CAN2017(CPMUtility main_form, Ranges ranges, int channels)
+        {
+            this.ranges = ranges;
+            this.channels = channels;
+            v_max = ranges.Max[ranges.Default];
+            v_min = ranges.Min[ranges.Default];
+            unit = ranges.Unit[ranges.Default];
             InitializeComponent();
             MForm = main_form;
         }
@@ -129,18 +170,16 @@ namespace CPMUtility
             // 
             // comboBox1
             // 
-            this.comboBox1.Items.Add("08h:-10 to +10V");
-            this.comboBox1.Items.Add("09h:-5 to +5V");
-            this.comboBox1.Items.Add("0Ah:-1 to +1V");
-            this.comboBox1.Items.Add("0Bh:-500 to +500mV");
-            this.comboBox1.Items.Add("0Ch:-150 to +150mV");
-            this.comboBox1.Items.Add("0Dh:-20 to +20mA");
+            foreach (string text in ranges.Text)
+            {
+                this.comboBox1.Items.Add(text);
+            }
             this.comboBox1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.comboBox1.Location = new System.Drawing.Point(6, 13);
             this.comboBox1.Name = "comboBox1";
             this.comboBox1.Size = new System.Drawing.Size(140, 20);
             this.comboBox1.TabIndex = 55;
-            this.comboBox1.SelectedIndex = 0;
+            this.comboBox1.SelectedIndex = ranges.Default;
             // 
             // groupBox1
             // 
@@ -158,7 +197,7 @@ namespace CPMUtility
             // 
             // comboBox2
             // 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < channels; i++)
             {
                 this.comboBox2.Items.Add(i.ToString());
             }
@@ -184,6 +223,7 @@ namespace CPMUtility
             // CAN2017
             //
             this.ClientSize = new System.Drawing.Size(402, 330);
+            InitializeExtraControls();
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.groupBox1);
             this.Controls.Add(this.textBox3);
@@ -192,7 +232,7 @@ namespace CPMUtility
             this.Controls.Add(this.Btn_SendStopMsg);
             this.Controls.Add(this.Btn_SendCANMsg);
             this.Controls.Add(this.pictureBox1);
-            this.Name = "CAN2017";
+            this.Name = GetType().Name;
             this.Text = "Demo";
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2017_Paint);
             this.groupBox1.ResumeLayout(false);
@@ -200,6 +240,14 @@ namespace CPMUtility
             this.ResumeLayout(false);
             g = Graphics.FromImage(img);
             g.Clear(Color.White);
+        }
+
+        /// <summary>
+        /// A derived page's own controls, added after the scale labels and before the input
+        /// controls, so they come first in the tab order (CAN2026's analog outputs).
+        /// </summary>
+        protected virtual void InitializeExtraControls()
+        {
         }
 
         private void Btn_SendCANMsg_Click(object sender, EventArgs e)
@@ -213,21 +261,22 @@ namespace CPMUtility
             int mode = comboBox1.SelectedIndex;
 
             channel = comboBox2.SelectedIndex;
-            v_max = RangeMax[mode];
-            v_min = -v_max;
-            unit = RangeUnit[mode];
+            v_max = ranges.Max[mode];
+            v_min = ranges.Min[mode];
+            unit = ranges.Unit[mode];
 
             // The range code goes to 0x2004, sub = channel + 1.
             Index = 0x2004;
             SubIndex = (byte)(channel + 1);
             TDLen = 1;
-            TData[0] = RangeCode[mode];
+            TData[0] = ranges.Code[mode];
             MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, TData, out RDLen, RData);
             // Spaces this SDO write 10 ms apart from the next one.
             Thread.Sleep(10);
 
-            // Channels 0..3 come in TPDO2 (0x1801), 4..7 in TPDO3 (0x1802). Its event timer
-            // (sub 5) = E8 03 = 1000 ms, so the module reports once a second.
+            // Channels 0..3 come in TPDO2 (0x1801), 4..7 in TPDO3 (0x1802) and 8..9 in TPDO4
+            // (0x1803). Its event timer (sub 5) = E8 03 = 1000 ms, so the module reports once a
+            // second.
             Index = (ushort)(0x1801 + channel / 4);
             SubIndex = 0x05;
             TDLen = 2;
@@ -250,8 +299,9 @@ namespace CPMUtility
             byte[] RData = new byte[100];
             byte[] TData = new byte[4];
 
-            // An event timer of 0 stops TPDO2 and TPDO3, whichever channel was started.
-            for (ushort Index = 0x1801; Index <= 0x1802; Index++)
+            // An event timer of 0 stops every TPDO the channels come in, whichever channel was
+            // started.
+            for (ushort Index = 0x1801; Index <= 0x1801 + (channels - 1) / 4; Index++)
             {
                 MForm.API.SDOWriteData(MForm.API.NodeNo, Index, 0x05, TDLen, TData, out RDLen, RData);
             }
@@ -293,7 +343,7 @@ namespace CPMUtility
             ushort NodeNo = ((NodeArray)MForm.AllTree.SelectedNode.Tag).NodeNo;
             Pen pp = new Pen(Color.Black, 3);
 
-            // Channels 0..3 arrive on 0x280 + node, channels 4..7 on 0x380 + node.
+            // Channels 0..3 arrive on 0x280 + node, 4..7 on 0x380 + node and 8..9 on 0x480 + node.
             CobID = (ushort)(0x280 + 0x100 * (channel / 4) + NodeNo);
             Ret = MForm.API.GetPDOLastData(CobID, out IsNew, out DLen, Data);
             if (Ret == 0 && IsNew != 0)

@@ -6,7 +6,8 @@ namespace CPMUtility
 {
     /// <summary>
     /// Tab page for a 4-channel analog output module of -10 V to +10 V. Send writes a channel's
-    /// value to object 0x6411, Read shows the value the module holds.
+    /// value to object 0x6411, Read shows the value the module holds. CAN2026's outputs use the
+    /// same AO_Send and AO_Read.
     /// </summary>
     internal class CAN2024 : TabPage
     {
@@ -115,6 +116,19 @@ namespace CPMUtility
 
         private void Btn_AOSend_Click(object sender, EventArgs e)
         {
+            AO_Send(MForm, comboBox_AO, textBox_AO);
+        }
+
+        private void Btn_AORead_Click(object sender, EventArgs e)
+        {
+            AO_Read(MForm, comboBox_AO, textBox_AO);
+        }
+
+        /// <summary>
+        /// Writes the volts in textBox_AO to the output chosen in comboBox_AO.
+        /// </summary>
+        internal static void AO_Send(CPMUtility MForm, ComboBox comboBox_AO, TextBox textBox_AO)
+        {
             ushort Index;
             byte SubIndex;
             ushort TDLen;
@@ -145,7 +159,10 @@ namespace CPMUtility
             MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, TData, out RDLen, RData);
         }
 
-        private void Btn_AORead_Click(object sender, EventArgs e)
+        /// <summary>
+        /// Reads the output chosen in comboBox_AO and shows it in volts in textBox_AO.
+        /// </summary>
+        internal static void AO_Read(CPMUtility MForm, ComboBox comboBox_AO, TextBox textBox_AO)
         {
             ushort Ret;
             uint RDLen;

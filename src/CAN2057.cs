@@ -7,6 +7,7 @@ namespace CPMUtility
     /// <summary>
     /// Tab page for a 16-channel digital output module. Each output has an on/off button and a
     /// lamp; DO0..DO7 are object 0x6200 sub 1 and DO8..DO15 are sub 2, one bit per output.
+    /// CAN2088 is this page with 8 outputs.
     /// </summary>
     internal class CAN2057 : TabPage
     {
@@ -20,14 +21,26 @@ namespace CPMUtility
         /// </summary>
         private uint DO_data;
 
-        private System.Windows.Forms.PictureBox pictureBox1;
-        private System.Windows.Forms.Button[] btn_DO = new System.Windows.Forms.Button[16];
-        private System.Windows.Forms.Label[] label_DO = new System.Windows.Forms.Label[16];
-        private System.Windows.Forms.Label label8;
+        /// <summary>
+        /// Number of outputs, 8 to a byte of 0x6200.
+        /// </summary>
+        private readonly int outputs;
+
+        protected System.Windows.Forms.PictureBox pictureBox1;
+        protected System.Windows.Forms.Button[] btn_DO;
+        protected System.Windows.Forms.Label[] label_DO;
+        protected System.Windows.Forms.Label label8;
         private System.Windows.Forms.Button get_status;
 
-        public CAN2057(CPMUtility main_form)
+        public CAN2057(CPMUtility main_form) : this(main_form, 16)
         {
+        }
+
+        protected CAN2057(CPMUtility main_form, int outputs)
+        {
+            this.outputs = outputs;
+            btn_DO = new System.Windows.Forms.Button[outputs];
+            label_DO = new System.Windows.Forms.Label[outputs];
             InitializeComponent();
             MForm = main_form;
             // Reads the outputs once, so buttons and lamps match the module before the first click.
@@ -64,9 +77,9 @@ namespace CPMUtility
             this.get_status.Text = "Get output status";
             this.get_status.Click += new System.EventHandler(this.get_status_Click);
             // 
-            // label_DO0..label_DO15, btn_DO0..btn_DO15: two rows of eight, 40 px apart
+            // label_DO0..label_DO15, btn_DO0..btn_DO15: rows of eight, 40 px apart
             // 
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < outputs; i++)
             {
                 int x = 33 + 40 * (i % 8);
                 int y = 56 + 50 * (i / 8);
@@ -95,7 +108,7 @@ namespace CPMUtility
             this.Controls.Add(this.pictureBox1);
             this.Controls.Add(this.label8);
             this.Controls.Add(this.get_status);
-            this.Name = "CAN2057";
+            this.Name = GetType().Name;
             this.Text = "Demo";
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2057_Paint);
             this.ResumeLayout(false);
@@ -133,8 +146,8 @@ namespace CPMUtility
         }
 
         /// <summary>
-        /// Reads 0x6200 sub 1 (DO0..DO7) and sub 2 (DO8..DO15) and redraws all buttons and lamps.
-        /// A failed read counts as all outputs of that byte off.
+        /// Reads 0x6200 sub 1 (DO0..DO7) and, with 16 outputs, sub 2 (DO8..DO15) and redraws all
+        /// buttons and lamps. A failed read counts as all outputs of that byte off.
         /// </summary>
         public void DO_Status()
         {
@@ -142,7 +155,7 @@ namespace CPMUtility
             byte[] RData = new byte[100];
 
             DO_data = 0;
-            for (byte SubIndex = 1; SubIndex <= 2; SubIndex++)
+            for (byte SubIndex = 1; SubIndex <= outputs / 8; SubIndex++)
             {
                 if (MForm.API.SDOReadData(MForm.API.NodeNo, 0x6200, SubIndex, out RDLen, RData) == 0)
                 {
@@ -150,14 +163,14 @@ namespace CPMUtility
                 }
             }
 
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < outputs; i++)
             {
                 ShowOutput(i);
             }
         }
 
         /// <summary>
-        /// Shared by all 16 buttons. The caption gives the direction: "on" sets the output's bit,
+        /// Shared by all buttons. The caption gives the direction: "on" sets the output's bit,
         /// "off" clears it. The whole byte holding the output is written.
         /// </summary>
         private void btn_DO_Click(object sender, EventArgs e)
