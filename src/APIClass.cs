@@ -51,10 +51,10 @@ namespace CPMUtility
         /// Holds the delegates handed to native code as ISR callbacks. The native side keeps only a
         /// function pointer. Without a managed reference, the garbage collector could reclaim the
         /// delegate while the driver still calls it. The delegates must stay referenced for as long
-        /// as the ISRs are installed.
+        /// as the ISRs are installed, one pair for each slot, sized 8 like DelayTime.
         /// </summary>
-        NMTErrISR KeptNMTHandle;
-        EMCYISR KeptEMCYHandle;
+        NMTErrISR[] KeptNMTHandle = new NMTErrISR[8];
+        EMCYISR[] KeptEMCYHandle = new EMCYISR[8];
 
         //Return Code
         public const Int32 _00_CPM_NoError = 0;
@@ -635,8 +635,8 @@ namespace CPMUtility
                         // pointers.
                         NMTHandle = UserNMTErrISR;
                         EMCYHandle = UserEMCYISR;
-                        KeptNMTHandle = NMTHandle;
-                        KeptEMCYHandle = EMCYHandle;
+                        KeptNMTHandle[SlotNo] = NMTHandle;
+                        KeptEMCYHandle[SlotNo] = EMCYHandle;
                         // The install results are not checked. A failed install leaves the rings
                         // empty rather than raising an error.
                         I8123_InstallNMTErrISR(SlotNo, NMTHandle);
@@ -654,8 +654,8 @@ namespace CPMUtility
                     {
                         NMTHandle2 = UserNMTErrISR;
                         EMCYHandle2 = UserEMCYISR;
-                        KeptNMTHandle = NMTHandle2;
-                        KeptEMCYHandle = EMCYHandle2;
+                        KeptNMTHandle[SlotNo] = NMTHandle2;
+                        KeptEMCYHandle[SlotNo] = EMCYHandle2;
                         I87123_InstallNMTErrISR(SlotNo, NMTHandle2);
                         I87123_InstallEMCYISR(SlotNo, EMCYHandle2);
                     }

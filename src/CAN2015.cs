@@ -352,6 +352,7 @@ namespace CPMUtility
             comboBox2.Name = "comboBox2";
             comboBox2.Size = new System.Drawing.Size(112, 23);
             comboBox2.TabIndex = 121;
+            comboBox2.SelectedIndex = 0;
             // 
             // label4
             // 
@@ -626,6 +627,7 @@ namespace CPMUtility
             float temp = 0;
             int data = 0;
             System.Drawing.SolidBrush black_b = new SolidBrush(Color.Black);
+            g.Dispose();
             g = System.Drawing.Graphics.FromImage(img);
             Pen red_p = new System.Drawing.Pen(System.Drawing.Color.Black, 3);
             if (channel_index < 4){
@@ -714,6 +716,8 @@ namespace CPMUtility
                 count++;
                 TempLast = temp;
             }
+            black_b.Dispose();
+            red_p.Dispose();
 		}
 		/// <summary>
 		/// Maps sample index 0..60 across the box with a 5 px margin. At width 340: x = 5 +
@@ -776,6 +780,7 @@ namespace CPMUtility
             g.DrawLine(p, 5, 185, 340, 185);
             g.DrawLine(p, 5, 215, 340, 215);
             g.DrawLine(p, 5, 245, 340, 245);
+            p.Dispose();
         }
 
         /// <summary>
@@ -805,6 +810,7 @@ namespace CPMUtility
 
             // Clears the bitmap so a plot drawn under the old range is not kept. pictureBox1 is
             // not refreshed here.
+            g.Dispose();
             g = System.Drawing.Graphics.FromImage(img);
             g.Clear(System.Drawing.Color.White);
             if (rtd_type_index <= 15)
@@ -958,7 +964,8 @@ namespace CPMUtility
             Index = 0x6401;
             SubIndex = (byte)(rtd_type_index + 1);
             ParaLen = 1;
-            pPara[0] = (byte)mode_trigger;
+            // List index 3 is "7: Not use", so its trigger code is 7.
+            pPara[0] = (byte)(mode_trigger == 3 ? 7 : mode_trigger);
             pPara[1] = 0x00;
             pPara[2] = 0;
             pPara[3] = 0;
@@ -966,7 +973,7 @@ namespace CPMUtility
             System.Threading.Thread.Sleep(10);
 
             // Converts °C to the module's 16-bit scale, with t_max mapping to 32767. For t_max =
-            // 100 this is 327.67, so an upper limit of 50 gives (UInt32)16383.5 = 16383 = 0x3FFF.
+            // 100 this is 327.67, so an upper limit of 50 gives 16383.5, sent as 16383 = 0x3FFF.
             switch_num = 32767f / t_max;
 
             try
@@ -980,7 +987,8 @@ namespace CPMUtility
                         MessageBox.Show("Wrong upper limit input!!");
                         isnumber = false;
                     }
-                    upper = (UInt32)(float.Parse(Upper_Textbox.Text) * switch_num);
+                    // Adding 65536 gives the 16-bit two's-complement form, as for the lower limit.
+                    upper = (UInt32)(float.Parse(Upper_Textbox.Text) * switch_num + 65536);
                 }
                 else if (mode_trigger == 1)
                 {

@@ -332,6 +332,7 @@ namespace CPMUtility
             g.DrawLine(p, 5, 140, 340, 140);
             g.DrawLine(p, 5, 162, 340, 162);
             g.DrawLine(p, 5, 185, 340, 185);
+            p.Dispose();
         }
 
         private void Timer1_Tick(object sender, EventArgs e)
@@ -379,6 +380,7 @@ namespace CPMUtility
                 count++;
                 VoltLast = show;
             }
+            pp.Dispose();
         }
 
         /// <summary>

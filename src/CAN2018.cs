@@ -288,6 +288,7 @@ namespace CPMUtility
             // the PDO object.
             int Ch = comboBox2.SelectedIndex + 1;
             //*****************************计算通道量程***********************************//
+            g.Dispose();
             g = Graphics.FromImage(img);
             g.Clear(Color.White);
             switch (mode)
@@ -439,6 +440,7 @@ namespace CPMUtility
             g.DrawLine(p, 5, 140, 340, 140);
             g.DrawLine(p, 5, 162, 340, 162);
             g.DrawLine(p, 5, 185, 340, 185);
+            p.Dispose();
         }
         private void Timer1_Tick(object sender, EventArgs e)
         {
@@ -455,6 +457,7 @@ namespace CPMUtility
             float show = 0;
             int Ch = mode + 1;
 
+            g.Dispose();
             g = Graphics.FromImage(img);
             Pen pp = new Pen(Color.Black, 3);
             // Channels 1-4 arrive on COB-ID 0x280+node and channels 5-8 on 0x380+node. Example:
@@ -526,7 +529,7 @@ namespace CPMUtility
                 count++;
                 VoltLast = show;
             }
-
+            pp.Dispose();
         }
         /// <summary>
         /// Maps sample number 0..60 to pixels 5..width-5. Example: width 328 gives 5.3 px per

@@ -357,7 +357,7 @@ namespace CPMUtility
 		/// </summary>
 		private void drawLed(int x,int y,bool a)
 		{
-            SolidBrush MyBrush=new SolidBrush(Color.White);
+            SolidBrush MyBrush;
 			if(a==true)
 			{
 				MyBrush = new SolidBrush(Color.GreenYellow);
@@ -367,6 +367,7 @@ namespace CPMUtility
 			// Lamp x positions step by 40 pixels, 23 to 303, which matches the 40-pixel spacing of
 			// the DO buttons.
 			g.FillEllipse(MyBrush,x,y,15,15);
+			MyBrush.Dispose();
 			pictureBox1.Refresh();
 		}
 			
@@ -457,11 +458,12 @@ namespace CPMUtility
 			index = 0x6200;
 			subindex = 0x1;
 				
-			MForm.API.SDOReadData(MForm.API.NodeNo,index,subindex,out dummy,data);
-			
-			// Only the first byte is kept. DO_data is the cached output image that every toggle
-			// button modifies and writes back.
-			DO_data = data[0];
+			// Only the first byte is kept, and only from a read that succeeded. DO_data is the
+			// cached output image that every toggle button modifies and writes back.
+			if(MForm.API.SDOReadData(MForm.API.NodeNo,index,subindex,out dummy,data)==0)
+			{
+				DO_data = data[0];
+			}
 
 			// A set bit means the output is on. The button then offers "off", and its lamp is lit.
 			if((DO_data & 0x01)==0x01)
@@ -578,7 +580,13 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				// The module did not take the write: the bit goes back and the page shows the
+				// module's outputs again.
+				DO_data ^= 0x01;
+				DO_Status();
+			}
         	
 
 		}
@@ -614,7 +622,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x02;
+				DO_Status();
+			}
 		}
 
 		private void btn_DO2_Click(object sender, System.EventArgs e)
@@ -648,7 +660,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x04;
+				DO_Status();
+			}
 		}
 
 		private void btn_DO3_Click(object sender, System.EventArgs e)
@@ -682,7 +698,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x08;
+				DO_Status();
+			}
 		}
 
 		private void btn_DO4_Click(object sender, System.EventArgs e)
@@ -716,7 +736,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x10;
+				DO_Status();
+			}
 		}
 
 		private void btn_DO5_Click(object sender, System.EventArgs e)
@@ -750,7 +774,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x20;
+				DO_Status();
+			}
 		}
 
 		private void btn_DO6_Click(object sender, System.EventArgs e)
@@ -784,7 +812,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x40;
+				DO_Status();
+			}
 		}
 
 		private void btn_DO7_Click(object sender, System.EventArgs e)
@@ -818,7 +850,11 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+			{
+				DO_data ^= 0x80;
+				DO_Status();
+			}
 		
 		}
 

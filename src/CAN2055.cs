@@ -431,7 +431,7 @@ namespace CPMUtility
 		/// </summary>
 		private void drawLed(int x,int y,bool a) 
 		{
-			System.Drawing.SolidBrush myBrush=new System.Drawing.SolidBrush(Color.White);
+			System.Drawing.SolidBrush myBrush;
 			if (a==true) 
 			{
 				myBrush = new System.Drawing.SolidBrush(Color.GreenYellow);
@@ -441,6 +441,7 @@ namespace CPMUtility
 				myBrush = new System.Drawing.SolidBrush(Color.Gray); 
 			}
 			g.FillEllipse(myBrush, x, y, 15, 15);
+			myBrush.Dispose();
             pictureBox1.Refresh();
 		}
 
@@ -526,10 +527,12 @@ namespace CPMUtility
             uint retValue;
             byte[] Error_Msg = new byte[100];
             //發送SDO
-            MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out retValue, Error_Msg);
             // DO_data is the shadow copy of the eight outputs that every toggle button edits. Only
-            // its low byte is ever sent.
-            DO_data = (uint)Error_Msg[0];
+            // its low byte is ever sent. A failed read keeps it as it was.
+            if (MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out retValue, Error_Msg) == 0)
+            {
+                DO_data = (uint)Error_Msg[0];
+            }
 
             // Each bit sets both the LED and the button caption. A lit output shows "off", because
             // the button's next press turns it off. The toggle handlers decide their action from
@@ -657,10 +660,14 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            // The whole output byte goes in one SDO write to 0x6200 sub 1. The write's return
-            // value is not checked, so the LED and caption already show the new state even if the
-            // write fails.
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            // The whole output byte goes in one SDO write to 0x6200 sub 1.
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                // The module did not take the write: the bit goes back and the page shows the
+                // module's outputs again.
+                DO_data ^= 0x01;
+                DO_Status();
+            }
         }
 
         private void btn_DO1_Click(object sender, EventArgs e)
@@ -697,7 +704,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x02;
+                DO_Status();
+            }
         }
 
         private void btn_DO2_Click(object sender, EventArgs e)
@@ -734,7 +745,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x04;
+                DO_Status();
+            }
         }
 
         private void btn_DO3_Click(object sender, EventArgs e)
@@ -771,7 +786,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x08;
+                DO_Status();
+            }
         }
 
         private void btn_DO4_Click(object sender, EventArgs e)
@@ -808,7 +827,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x10;
+                DO_Status();
+            }
         }
 
         private void btn_DO5_Click(object sender, EventArgs e)
@@ -844,7 +867,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x20;
+                DO_Status();
+            }
         }
         
         private void btn_DO6_Click(object sender, EventArgs e)
@@ -881,7 +908,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x40;
+                DO_Status();
+            }
         }
 
         private void btn_DO7_Click(object sender, EventArgs e)
@@ -918,7 +949,11 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            {
+                DO_data ^= 0x80;
+                DO_Status();
+            }
         }
 
         private void get_status_Click(object sender, EventArgs e)

@@ -132,6 +132,7 @@ namespace CPMUtility
                 MyBrush = new SolidBrush(Color.Gray);
             }
             g.FillEllipse(MyBrush, x, y, 15, 15);
+            MyBrush.Dispose();
             pictureBox1.Refresh();
         }
 
@@ -147,19 +148,19 @@ namespace CPMUtility
 
         /// <summary>
         /// Reads 0x6200 sub 1 (DO0..DO7) and, with 16 outputs, sub 2 (DO8..DO15) and redraws all
-        /// buttons and lamps. A failed read counts as all outputs of that byte off.
+        /// buttons and lamps. A failed read keeps the cached byte.
         /// </summary>
         public void DO_Status()
         {
             uint RDLen;
             byte[] RData = new byte[100];
 
-            DO_data = 0;
             for (byte SubIndex = 1; SubIndex <= outputs / 8; SubIndex++)
             {
                 if (MForm.API.SDOReadData(MForm.API.NodeNo, 0x6200, SubIndex, out RDLen, RData) == 0)
                 {
-                    DO_data |= (uint)RData[0] << (8 * (SubIndex - 1));
+                    int shift = 8 * (SubIndex - 1);
+                    DO_data = DO_data & ~(0xFFu << shift) | (uint)RData[0] << shift;
                 }
             }
 
@@ -198,7 +199,13 @@ namespace CPMUtility
             SubIndex = (byte)(i / 8 + 1);
             TDLen = 1;
             TData[0] = (byte)(DO_data >> (8 * (i / 8)));
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, TData, out RDLen, RData);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, TData, out RDLen, RData) != 0)
+            {
+                // The module did not take the write: the bit goes back and the page shows the
+                // module's outputs again.
+                DO_data ^= (1u << i);
+                DO_Status();
+            }
         }
 
         private void get_status_Click(object sender, EventArgs e)

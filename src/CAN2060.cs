@@ -303,7 +303,7 @@ namespace CPMUtility
         /// </summary>
         private void drawLed(int x, int y, bool a)
         {
-            SolidBrush m=new SolidBrush(Color.White);
+            SolidBrush m;
             if (a)
             {
                 m = new SolidBrush(Color.GreenYellow);
@@ -313,6 +313,7 @@ namespace CPMUtility
                 m = new SolidBrush(Color.Gray);
             }
             g.FillEllipse(m, x, y, 15, 15);
+            m.Dispose();
             this.pictureBox1.Refresh();
         }  
 
@@ -394,8 +395,8 @@ namespace CPMUtility
         /// <summary>
         /// Reads the output byte from object 0x6200 subindex 1 and makes the buttons and LEDs match
         /// it. This value is also the base that every later toggle changes, so it must run before
-        /// the first toggle, which is why the constructor calls it. The read's abort code is not
-        /// checked, so on a failed read Reserve[0] stays 0 and all outputs show as off.
+        /// the first toggle, which is why the constructor calls it. A failed read keeps the cached
+        /// byte, and the buttons and LEDs show that.
         /// </summary>
         public void DO_Status()
         {
@@ -407,8 +408,10 @@ namespace CPMUtility
             Index = 0x6200;
             SubIndex = 1;
 
-            MForm.API.SDOReadData(MForm.API.NodeNo, Index, SubIndex, out AbortCode, Reserve);
-            DO_data = Reserve[0];
+            if (MForm.API.SDOReadData(MForm.API.NodeNo, Index, SubIndex, out AbortCode, Reserve) == 0)
+            {
+                DO_data = Reserve[0];
+            }
 
             // Bit n of the byte is output DOn. A button showing "off" means that output is
             // currently on, and clicking it turns the output off.
@@ -496,7 +499,13 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            {
+                // The module did not take the write: the bit goes back and the page shows the
+                // module's outputs again.
+                DO_data ^= 0x01;
+                DO_Status();
+            }
         }
         private void btn_DO1_Click(object sender, EventArgs e)
         {
@@ -529,7 +538,11 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            {
+                DO_data ^= 0x02;
+                DO_Status();
+            }
         }
 
         private void btn_DO2_Click(object sender, EventArgs e)
@@ -563,7 +576,11 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            {
+                DO_data ^= 0x04;
+                DO_Status();
+            }
         }
 
         private void btn_DO3_Click(object sender, EventArgs e)
@@ -597,7 +614,11 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve);
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            {
+                DO_data ^= 0x08;
+                DO_Status();
+            }
         }
 
         /// <summary>

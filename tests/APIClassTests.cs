@@ -34,6 +34,27 @@ namespace CPMUtility.Tests
         }
 
         [Fact]
+        public void EachSlotKeepsItsCallbacksWhenAnotherSlotIsInitialised()
+        {
+            APIClass api = Master(5, "node 3 A\nemcy 3 01 02 03 04 05 06 07 08\n");
+            Assert.Equal(0, api.InitMaster(1, 3));
+            api.SlotNo = 6;
+            Assert.Equal(0, api.InitMaster(1, 3));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            // Slot 5's EMCY callback, installed by the first InitMaster, is called by AddNode.
+            api.SlotNo = 5;
+            Assert.Equal(0, api.AddNode(3, 0));
+            byte slot, node;
+            Assert.Equal(0, api.PollingEMCYEvent(0, 5, out slot, out node, new byte[8]));
+            Assert.Equal(new byte[] { 5, 3 }, new[] { slot, node });
+            api.ShutdownMaster();
+            api.SlotNo = 6;
+            api.ShutdownMaster();
+        }
+
+        [Fact]
         public void NMTAndEMCYRingsGiveEventsInOrderThenDataEmpty()
         {
             APIClass api = Master(7, "node 3 A\nemcy 3 01 02 03 04 05 06 07 08\nnode 4 B\nemcy 4 11 12 13 14 15 16 17 18\n");
