@@ -19,6 +19,10 @@ namespace CPMUtility
         /// </summary>
         Bitmap img = new Bitmap(328, 190);
         int count = 0;
+        /// <summary>
+        /// The 1-based channel of the last Start, whose TPDO Stop turns off.
+        /// </summary>
+        int StartCh = 1;
         float VoltLast;
         float v_max = 10;
         float v_min = -10;
@@ -287,6 +291,7 @@ namespace CPMUtility
             // Channel numbers are 1-based (1..8). They are used as the SDO subindex and to pick
             // the PDO object.
             int Ch = comboBox2.SelectedIndex + 1;
+            StartCh = Ch;
             //*****************************计算通道量程***********************************//
             g.Dispose();
             g = Graphics.FromImage(img);
@@ -365,7 +370,8 @@ namespace CPMUtility
             ushort DataLen;
             byte[] DataBuf = new byte[100];
             byte[] ByteArray = new byte[4];
-            int Ch = comboBox2.SelectedIndex + 1;
+            // The channel started, even when the combo has moved on since.
+            int Ch = StartCh;
             if (Ch < 5)
             {
                 Index = 0x1801;
