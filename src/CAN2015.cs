@@ -617,7 +617,7 @@ namespace CPMUtility
 		private void Timer1_Tick(object sender, System.EventArgs e)
         {
             UInt16 Status, CobID;
-            byte DataLength, Res;
+            byte IsNew, DataLength;
             byte[] RecByte = new byte[8];
             UInt16 nodeNo;
             // The receive COB-ID uses the node selected in the tree, while SDO writes use
@@ -626,19 +626,18 @@ namespace CPMUtility
             Double dat1 = 0;
             float temp = 0;
             int data = 0;
-            System.Drawing.SolidBrush black_b = new SolidBrush(Color.Black);
             g.Dispose();
             g = System.Drawing.Graphics.FromImage(img);
-            Pen red_p = new System.Drawing.Pen(System.Drawing.Color.Black, 3);
+            Pen black_p = new System.Drawing.Pen(System.Drawing.Color.Black, 3);
             if (channel_index < 4){
                 CobID = (UInt16)(0x280 + nodeNo);
             }
             else{
                 CobID = (UInt16)(0x380 + nodeNo);
             }
-            Status = MForm.API.GetPDOLastData(CobID, out DataLength, out Res, RecByte);
+            Status = MForm.API.GetPDOLastData(CobID, out IsNew, out DataLength, RecByte);
 
-            if (Status == 0 && DataLength != 0)
+            if (Status == 0 && IsNew != 0)
             {
                 // Each channel is a little-endian 16-bit pair in the 8-byte frame. Channel n uses
                 // bytes 2(n mod 4) and 2(n mod 4)+1. For example, channel 5 reads RecByte[3]*256 +
@@ -710,14 +709,13 @@ namespace CPMUtility
                 if(count != 0){
                     // The line runs from the previous point to this one. TempLast holds the
                     // clamped value of the last frame.
-                    g.DrawLine(red_p, (int)TOX(count - 1), (int)TOY(TempLast), (int)TOX(count), (int)TOY(temp));
+                    g.DrawLine(black_p, (int)TOX(count - 1), (int)TOY(TempLast), (int)TOX(count), (int)TOY(temp));
                     pictureBox1.Refresh();
                 }
                 count++;
                 TempLast = temp;
             }
-            black_b.Dispose();
-            red_p.Dispose();
+            black_p.Dispose();
 		}
 		/// <summary>
 		/// Maps sample index 0..60 across the box with a 5 px margin. At width 340: x = 5 +
@@ -926,9 +924,8 @@ namespace CPMUtility
             UInt16 ActualLen, ParaLen;
             byte[] ReturnData = new byte[100];
             byte[] pPara = new byte[4];
-            // This variable holds the channel selection from comboBox1 and is used as subindex -
-            // 1.
-            int rtd_type_index = comboBox1.SelectedIndex;
+            // The channel chosen in comboBox1 is sent as subindex channel + 1.
+            int channel = comboBox1.SelectedIndex;
             int mode_trigger = comboBox2.SelectedIndex;
             float upper=0.0f, lower=0.0f, delta=0.0f, switch_num=0.0f;
             bool isnumber = true;
@@ -962,7 +959,7 @@ namespace CPMUtility
             System.Threading.Thread.Sleep(10);
             //Set trigger data
             Index = 0x6401;
-            SubIndex = (byte)(rtd_type_index + 1);
+            SubIndex = (byte)(channel + 1);
             ParaLen = 1;
             // List index 3 is "7: Not use", so its trigger code is 7.
             pPara[0] = (byte)(mode_trigger == 3 ? 7 : mode_trigger);
@@ -1024,7 +1021,7 @@ namespace CPMUtility
                 {
                     case 0:
                         Index = 0x6404;
-                        SubIndex = (byte)(rtd_type_index + 1);
+                        SubIndex = (byte)(channel + 1);
                         ParaLen = 4;
                         // Only the low 16 bits are sent, little-endian. The upper two bytes of the
                         // 4-byte parameter are always 0.
@@ -1035,7 +1032,7 @@ namespace CPMUtility
                         break;
                     case 1:
                         Index = 0x6405;
-                        SubIndex = (byte)(rtd_type_index + 1);
+                        SubIndex = (byte)(channel + 1);
                         ParaLen = 4;
                         pPara[0] = (byte)(lower % 256);
                         pPara[1] = (byte)(lower / 256);
@@ -1044,7 +1041,7 @@ namespace CPMUtility
                         break;
                     case 2:
                         Index = 0x6406;
-                        SubIndex = (byte)(rtd_type_index + 1);
+                        SubIndex = (byte)(channel + 1);
                         ParaLen = 4;
                         pPara[0] = (byte)(delta % 256);
                         pPara[1] = (byte)(delta / 256);

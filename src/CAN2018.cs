@@ -283,7 +283,7 @@ namespace CPMUtility
         {
             ushort Index;
             byte SubIndex;
-            ushort TimeOut;
+            ushort TDLen;
             ushort DataLen;
             byte[] DataBuf = new byte[100];
             byte[] ByteArray = new byte[4];
@@ -321,11 +321,11 @@ namespace CPMUtility
             Index = 0x2004;
             // Writes the range code to 0x2004, with the channel as the subindex and the remaining
             // three bytes zero.
-            SubIndex = (byte)Ch; TimeOut = 1;
+            SubIndex = (byte)Ch; TDLen = 1;
             ByteArray[1] = 0;
             ByteArray[2] = 0;
             ByteArray[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TimeOut, ByteArray, out DataLen, DataBuf);
+            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, ByteArray, out DataLen, DataBuf);
             // Spaces this SDO write 10 ms apart from the next one.
             Thread.Sleep(10);
             //***********************************发送AI通道指令*************************************//
@@ -341,14 +341,14 @@ namespace CPMUtility
             {
                 Index = 0x1803;
             }
-            SubIndex = 0x05; TimeOut = 2;
+            SubIndex = 0x05; TDLen = 2;
             // 0x03E8 little-endian is 1000. In CANopen, subindex 5 of a TPDO communication object
             // is the event timer in ms, so the module reports every 1000 ms.
             ByteArray[0] = 0xe8;
             ByteArray[1] = 0x03;
             ByteArray[2] = 0;
             ByteArray[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TimeOut, ByteArray, out DataLen, DataBuf);
+            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, ByteArray, out DataLen, DataBuf);
             //***********************************绘图******************************************//
 
             g.Clear(Color.White);
@@ -366,7 +366,7 @@ namespace CPMUtility
         {
             ushort Index;
             byte SubIndex;
-            ushort TimeOut;
+            ushort TDLen;
             ushort DataLen;
             byte[] DataBuf = new byte[100];
             byte[] ByteArray = new byte[4];
@@ -380,14 +380,14 @@ namespace CPMUtility
             {
                 Index = 0x1802;
             }
-            SubIndex = 0x05; TimeOut = 2;
+            SubIndex = 0x05; TDLen = 2;
             // An event timer of 0 stops the periodic reports. The timer is disabled after the
             // write.
             ByteArray[0] = 0x00;
             ByteArray[1] = 0;
             ByteArray[2] = 0;
             ByteArray[3] = 0;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TimeOut, ByteArray, out DataLen, DataBuf);
+            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, ByteArray, out DataLen, DataBuf);
             Timer1.Enabled = false;
         }
         //***********************设置背景*********************//
@@ -452,16 +452,16 @@ namespace CPMUtility
         {
             ushort CobID;
             ushort Ret;
-            ushort Index;
-            byte SubIndex,Len;
+            ushort Node;
+            byte Len,IsNew;
             byte[] DataBlockBuffer = new byte[8];
             // Needs a node selected in AllTree whose Tag is a NodeArray.
-            Index = ((NodeArray)MForm.AllTree.SelectedNode.Tag).NodeNo;
-            int mode = comboBox2.SelectedIndex;
+            Node = ((NodeArray)MForm.AllTree.SelectedNode.Tag).NodeNo;
+            int ChIndex = comboBox2.SelectedIndex;
             int Value=0;
             double Result_Val = 0;
             float show = 0;
-            int Ch = mode + 1;
+            int Ch = ChIndex + 1;
 
             g.Dispose();
             g = Graphics.FromImage(img);
@@ -470,19 +470,19 @@ namespace CPMUtility
             // node 3, channel 6 gives 0x383.
             if (Ch < 5)
             {
-                CobID = (ushort)(0x280 + Index);
+                CobID = (ushort)(0x280 + Node);
             }
             else
             {
-                CobID = (ushort)(0x380 + Index);
+                CobID = (ushort)(0x380 + Node);
             }
 
-            Ret = MForm.API.GetPDOLastData(CobID, out Len, out SubIndex, DataBlockBuffer);
-            if (Ret == 0 && Len != 0)
+            Ret = MForm.API.GetPDOLastData(CobID, out IsNew, out Len, DataBlockBuffer);
+            if (Ret == 0 && IsNew != 0)
             {
                 // Each frame carries four channels as little-endian 16-bit words. The channel's
-                // word starts at byte 2*(mode%4).
-                switch (mode)
+                // word starts at byte 2*(ChIndex%4).
+                switch (ChIndex)
                 {
                     case 0: Value = DataBlockBuffer[1] * 256 + DataBlockBuffer[0]; break;
                     case 1: Value = DataBlockBuffer[3] * 256 + DataBlockBuffer[2]; break;

@@ -230,7 +230,7 @@ namespace CPMUtility
 			this.Controls.Add(this.get_status);
 			this.Name = "CAN2054";
 			this.Text = "Demo";
-			this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2055_Paint);
+			this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2054_Paint);
 			this.ResumeLayout(false);
 			
 			g = System.Drawing.Graphics.FromImage(img);
@@ -241,16 +241,16 @@ namespace CPMUtility
 		{
             ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4];        	            
             
             // Writes the TPDO1 event timer (object 0x1800, subindex 5) so the module sends its
-            // input state periodically. Type 0x02 goes with the two meaningful bytes below.
+            // input state periodically. Only the two meaningful bytes below are written.
             index=0x1800;
 			subindex=0x05;
-            byte type=0x02;   
+            ushort tdlen=0x02;   
        
         	// Little-endian 16-bit value: 232 + 3*256 = 1000, the event-timer period in
         	// milliseconds.
@@ -259,7 +259,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data);
 
 			// Reset drops both rows and columns, so the eight DI columns must be re-added each
 			// time Start is pressed. Otherwise the new rows would have no columns to fill.
@@ -375,7 +375,7 @@ namespace CPMUtility
 		{
             ushort r;
 			ushort frame_id,node_id;
-			byte len,format;
+			byte isnew,len;
 			byte [] CANdata = new byte[8];
 			// The node for the frame ID comes from the tag of the selected tree node. SDO calls
 			// use MForm.API.NodeNo instead.
@@ -386,11 +386,11 @@ namespace CPMUtility
 			// Default CANopen COB-ID of TPDO1 is 0x180 plus the node number, so node 5 reads frame
 			// 0x185. This is the PDO started by the event-timer write.
 			frame_id=(ushort)(0x180+node_id);
-			r=MForm.API.GetPDOLastData(frame_id,out len,out format,CANdata);
+			r=MForm.API.GetPDOLastData(frame_id,out isnew,out len,CANdata);
 			
-			// A nonzero return or zero length means no frame is available yet. The tick then adds
+			// A nonzero return or no new frame means no frame is available yet. The tick then adds
 			// no row, so the grid only grows when data arrives.
-			if(r==0 && len!=0)
+			if(r==0 && isnew!=0)
 			{				
 			
 			for(int i=0;i<8;i++)
@@ -426,14 +426,14 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4];        	            
             
             index=0x1800;
 			subindex=0x5;
-            byte type=0x02;   
+            ushort tdlen=0x02;   
             
         	// An event timer of zero stops the periodic TPDO1 transmission. The polling timer is
         	// stopped after it.
@@ -442,7 +442,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data);
+        	MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data);
 
 			timer2.Enabled = false;
 		}
@@ -549,7 +549,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4];    
@@ -572,15 +572,15 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            // Type 0x1 goes with a one-byte payload, unlike the two-byte timer write.
-            byte type=0x1;   
+            // One byte is written, unlike the two-byte timer write.
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				// The module did not take the write: the bit goes back and the page shows the
 				// module's outputs again.
@@ -595,7 +595,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -615,14 +615,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x02;
 				DO_Status();
@@ -633,7 +633,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -653,14 +653,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x04;
 				DO_Status();
@@ -671,7 +671,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -691,14 +691,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x08;
 				DO_Status();
@@ -709,7 +709,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -729,14 +729,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x10;
 				DO_Status();
@@ -747,7 +747,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -767,14 +767,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x20;
 				DO_Status();
@@ -785,7 +785,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -805,14 +805,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x40;
 				DO_Status();
@@ -823,7 +823,7 @@ namespace CPMUtility
 		{
 			ushort index;
         	byte subindex;
-            UInt16 wErrCode;
+            UInt16 rdlen;
             
         	byte []data=new byte[100];       	
         	byte []writedata=new byte[4]; 
@@ -843,14 +843,14 @@ namespace CPMUtility
 			
 			index = 0x6200;
 			subindex = 0x1;
-            byte type=0x1;   
+            ushort tdlen=0x1;   
        
         	writedata[0]=value;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,(ushort)type,writedata,out  wErrCode, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
 			{
 				DO_data ^= 0x80;
 				DO_Status();
@@ -867,7 +867,7 @@ namespace CPMUtility
 		/// The lamp bitmap is attached to the picture box on paint. Lamps are drawn into img, not
 		/// onto the control.
 		/// </summary>
-		private void CAN2055_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
+		private void CAN2054_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
 		pictureBox1.Image=img;
 		}
 	}

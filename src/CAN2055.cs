@@ -320,8 +320,8 @@ namespace CPMUtility
 			byte   sub_idx = 0x05;
 			UInt16   data_len = 2;			// 傳送的Data數量
 			byte[]   data_arr = new byte[4];	// 傳送的Data
-			UInt16  retValue; 
-			byte[] Error_Msg = new byte[100];
+			UInt16  ret_len; 
+			byte[] ret_data = new byte[100];
 
 
 			main_idx = 0x1800;
@@ -335,7 +335,7 @@ namespace CPMUtility
 			data_arr[2] = 0x00;
 			data_arr[3] = 0x00;
 
-			MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, data_arr, out retValue, Error_Msg);
+			MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, data_arr, out ret_len, ret_data);
 
             // Reset clears rows and columns, so pressing Start again rebuilds the eight DI columns
             // instead of adding duplicates.
@@ -449,7 +449,7 @@ namespace CPMUtility
         {
             
             UInt16 retValue;
-            byte len, NMT;
+            byte is_new, len;
             UInt16 node_no = ((NodeArray)MForm.AllTree.SelectedNode.Tag).NodeNo;
             byte[] Data_Array = new byte[8];
             int[] DI = new int[8];
@@ -458,11 +458,11 @@ namespace CPMUtility
             // CANopen. For node 5 that is 0x185, so the node selected in the tree must be the node
             // the reporting was started on.
             UInt16 CobId=(ushort)(0x180+node_no);
-	        retValue = MForm.API.GetPDOLastData(CobId, out len, out NMT, Data_Array);
+	        retValue = MForm.API.GetPDOLastData(CobId, out is_new, out len, Data_Array);
 
-	        // Nonzero retValue or an empty frame adds no row, so a tick with no received PDO
+	        // Nonzero retValue or no new frame adds no row, so a tick with no received PDO
 	        // leaves the grid unchanged.
-	        if(retValue==0 && len!=0)
+	        if(retValue==0 && is_new!=0)
 	        {
 		        for(int i=0;i<8;i++)
 		        {
@@ -497,8 +497,8 @@ namespace CPMUtility
 			byte   sub_idx = 0x05;
 			UInt16   data_len = 2;			// 傳送的Data數量
 			byte[]   data_arr = new byte[4];	// 傳送的Data
-			UInt16  retValue; 
-			byte[] Error_Msg = new byte[100];
+			UInt16  ret_len; 
+			byte[] ret_data = new byte[100];
 
 
 			main_idx = 0x1800;
@@ -511,7 +511,7 @@ namespace CPMUtility
 			data_arr[2] = 0x00;
 			data_arr[3] = 0x00;
 
-			MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, data_arr, out retValue, Error_Msg);
+			MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, data_arr, out ret_len, ret_data);
 			timer2.Enabled = false;
 		}
 
@@ -524,14 +524,14 @@ namespace CPMUtility
         {
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            uint retValue;
-            byte[] Error_Msg = new byte[100];
+            uint ret_len;
+            byte[] ret_data = new byte[100];
             //發送SDO
             // DO_data is the shadow copy of the eight outputs that every toggle button edits. Only
             // its low byte is ever sent. A failed read keeps it as it was.
-            if (MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out retValue, Error_Msg) == 0)
+            if (MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out ret_len, ret_data) == 0)
             {
-                DO_data = (uint)Error_Msg[0];
+                DO_data = (uint)ret_data[0];
             }
 
             // Each bit sets both the LED and the button caption. A lit output shows "off", because
@@ -627,12 +627,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             // The caption, not DO_data, decides the direction. "on" sets bit 0, and anything else
             // clears it with mask 0xfe. All eight outputs are then written together, so the other
@@ -661,7 +661,7 @@ namespace CPMUtility
             Data_Array[2] = 0;
             Data_Array[3] = 0;
             // The whole output byte goes in one SDO write to 0x6200 sub 1.
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 // The module did not take the write: the bit goes back and the page shows the
                 // module's outputs again.
@@ -675,12 +675,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             if(btn_DO1.Text=="on")
             {
@@ -704,7 +704,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x02;
                 DO_Status();
@@ -716,12 +716,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             if(btn_DO2.Text=="on")
             {
@@ -745,7 +745,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x04;
                 DO_Status();
@@ -757,12 +757,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             if(btn_DO3.Text=="on")
             {
@@ -786,7 +786,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x08;
                 DO_Status();
@@ -798,12 +798,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             if(btn_DO4.Text=="on")
             {
@@ -827,7 +827,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x10;
                 DO_Status();
@@ -839,12 +839,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
             if (btn_DO5.Text == "on")
             {
                 // Toggles bit 0x20. Clear mask 0xdf.
@@ -867,7 +867,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x20;
                 DO_Status();
@@ -879,12 +879,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             if(btn_DO6.Text=="on")
             {
@@ -908,7 +908,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x40;
                 DO_Status();
@@ -920,12 +920,12 @@ namespace CPMUtility
             //發送SDO
             UInt16 main_idx = 0x6200;
             byte sub_idx = 0x01;
-            UInt16 retVal;
+            UInt16 ret_len;
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
             byte setData;
-            byte[] Error_Msg = new byte[100];
+            byte[] ret_data = new byte[100];
 
             if(btn_DO7.Text=="on")
             {
@@ -949,7 +949,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out retVal, Error_Msg) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
             {
                 DO_data ^= 0x80;
                 DO_Status();

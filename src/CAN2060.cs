@@ -207,7 +207,7 @@ namespace CPMUtility
             this.Controls.Add(this.get_status);
             this.Name = "Form2";
             this.Text = "Demo";
-            this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2055_Paint);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2060_Paint);
             this.ResumeLayout(false);
 
             g = Graphics.FromImage(img);
@@ -221,8 +221,8 @@ namespace CPMUtility
             byte SubIndex;               
             ushort ByteWrite;          
             
-            ushort AbortCode;
-            byte[] Reserve = new byte[100];
+            ushort ByteRead;
+            byte[] InData = new byte[100];
             byte[] OutData = new byte[4];
 
             // Subindex 5 of object 0x1800 is written with two bytes, which the module reads as a
@@ -235,7 +235,7 @@ namespace CPMUtility
             OutData[1] = 0x03;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve);
+            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData);
 
             // The table is reset before the four columns are added again. Without the reset, a
             // second Start would try to add a column "DI0" that already exists, and
@@ -319,8 +319,8 @@ namespace CPMUtility
 
         private void timer2_Tick(object sender, EventArgs e)
         {
-            ushort AbortCode, ID;
-            byte Count, MsgLen;
+            ushort Ret, ID;
+            byte IsNew, MsgLen;
             ushort NodeNumber;           
             byte[] data = new byte[8];
             NodeNumber = ((NodeArray)MForm.AllTree.SelectedNode.Tag).NodeNo;
@@ -331,14 +331,14 @@ namespace CPMUtility
             // the tree here, while the SDO writes use MForm.API.NodeNo, so both must refer to the
             // same module.
             ID = (ushort)(0x180 + NodeNumber); 
-            AbortCode = MForm.API.GetPDOLastData(ID, out Count, out MsgLen, data);
+            Ret = MForm.API.GetPDOLastData(ID, out IsNew, out MsgLen, data);
 
 
-            if (AbortCode == 0)
+            if (Ret == 0)
             {
-                // A nonzero result or a zero Count adds no row, so the grid only grows when a new
+                // A nonzero result or a zero IsNew adds no row, so the grid only grows when a new
                 // sample is reported for this ID.
-                if (Count != 0) // if any pdo data with ID is received
+                if (IsNew != 0) // if any pdo data with ID is received
                 {
 
                     for (int i = 0; i < 4; i++)
@@ -373,8 +373,8 @@ namespace CPMUtility
             ushort Index;
             byte SubIndex;
             ushort ByteWrite;           
-            ushort AbortCode;
-            byte[] Reserve = new byte[100];
+            ushort ByteRead;
+            byte[] InData = new byte[100];
             byte[] OutData = new byte[4];
 
             Index = 0x1800;
@@ -386,7 +386,7 @@ namespace CPMUtility
             OutData[3] = 0x00;
 
             
-            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve);
+            MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData);
             // Reporting is stopped on the module before polling stops locally. Rows already logged
             // stay in the table until the next Start.
             timer2.Enabled = false;
@@ -402,15 +402,15 @@ namespace CPMUtility
         {
             ushort Index;
             byte SubIndex;
-            uint AbortCode;
-            byte[] Reserve = new byte[100];
+            uint ByteRead;
+            byte[] InData = new byte[100];
 
             Index = 0x6200;
             SubIndex = 1;
 
-            if (MForm.API.SDOReadData(MForm.API.NodeNo, Index, SubIndex, out AbortCode, Reserve) == 0)
+            if (MForm.API.SDOReadData(MForm.API.NodeNo, Index, SubIndex, out ByteRead, InData) == 0)
             {
-                DO_data = Reserve[0];
+                DO_data = InData[0];
             }
 
             // Bit n of the byte is output DOn. A button showing "off" means that output is
@@ -468,8 +468,8 @@ namespace CPMUtility
             ushort Index;
             byte SubIndex;          
             ushort ByteWrite;           
-            ushort AbortCode;
-            byte[] Reserve = new byte[100];
+            ushort ByteRead;
+            byte[] InData = new byte[100];
             byte[] OutData = new byte[4];
 
             // The button text is the only record of the current state. "on" means the output is
@@ -499,7 +499,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
             {
                 // The module did not take the write: the bit goes back and the page shows the
                 // module's outputs again.
@@ -512,8 +512,8 @@ namespace CPMUtility
             ushort Index;
             byte SubIndex;           
             ushort ByteWrite;            
-            ushort AbortCode;
-            byte[] Reserve = new byte[100];
+            ushort ByteRead;
+            byte[] InData = new byte[100];
             byte[] OutData = new byte[4];
 
             // Same toggle for DO1 using bit 0x02, which is cleared with the mask 0xFD.
@@ -538,7 +538,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
             {
                 DO_data ^= 0x02;
                 DO_Status();
@@ -550,8 +550,8 @@ namespace CPMUtility
             ushort Index;
             byte SubIndex;
             ushort ByteWrite;            
-            ushort AbortCode;
-            byte[] Reserve = new byte[100];
+            ushort ByteRead;
+            byte[] InData = new byte[100];
             byte[] OutData = new byte[4];
 
             // Same toggle for DO2 using bit 0x04, which is cleared with the mask 0xFB.
@@ -576,7 +576,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
             {
                 DO_data ^= 0x04;
                 DO_Status();
@@ -588,8 +588,8 @@ namespace CPMUtility
             ushort Index;
             byte SubIndex;
             ushort ByteWrite;
-            ushort AbortCode;
-            byte[] Reserve = new byte[100];
+            ushort ByteRead;
+            byte[] InData = new byte[100];
             byte[] OutData = new byte[4];
 
             // Same toggle for DO3 using bit 0x08, which is cleared with the mask 0xF7.
@@ -614,7 +614,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out AbortCode, Reserve) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
             {
                 DO_data ^= 0x08;
                 DO_Status();
@@ -630,7 +630,7 @@ namespace CPMUtility
             DO_Status();
         }
 
-        private void CAN2055_Paint(object sender, PaintEventArgs e)
+        private void CAN2060_Paint(object sender, PaintEventArgs e)
         {
             // The bitmap that drawLed fills is attached to the picture box whenever this tab
             // paints.
