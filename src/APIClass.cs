@@ -589,11 +589,6 @@ namespace CPMUtility
             NMTErrISR NMTHandle;
             EMCYISR EMCYHandle;
 
-            UInt16 _Ret2;
-
-            NMTErrISR NMTHandle2;
-            EMCYISR EMCYHandle2;
-
             switch (BaudRate)
             {
                 case 0:
@@ -648,18 +643,18 @@ namespace CPMUtility
                 {
                     // The I87123 variant additionally needs Port_Handle, which must be set before
                     // this call.
-                    _Ret2 = I87123_InitMaster(SlotNo, Port_Handle, Node, BaudRate, BlockMode);
+                    _Ret = I87123_InitMaster(SlotNo, Port_Handle, Node, BaudRate, BlockMode);
 
-                    if (_Ret2 == 0)
+                    if (_Ret == 0)
                     {
-                        NMTHandle2 = UserNMTErrISR;
-                        EMCYHandle2 = UserEMCYISR;
-                        KeptNMTHandle[SlotNo] = NMTHandle2;
-                        KeptEMCYHandle[SlotNo] = EMCYHandle2;
-                        I87123_InstallNMTErrISR(SlotNo, NMTHandle2);
-                        I87123_InstallEMCYISR(SlotNo, EMCYHandle2);
+                        NMTHandle = UserNMTErrISR;
+                        EMCYHandle = UserEMCYISR;
+                        KeptNMTHandle[SlotNo] = NMTHandle;
+                        KeptEMCYHandle[SlotNo] = EMCYHandle;
+                        I87123_InstallNMTErrISR(SlotNo, NMTHandle);
+                        I87123_InstallEMCYISR(SlotNo, EMCYHandle);
                     }
-                    return _Ret2;
+                    return _Ret;
                 }
             }
             catch

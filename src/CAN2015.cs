@@ -680,7 +680,7 @@ namespace CPMUtility
                 
                 // Full scale maps to ±t_max. With t_max = 100, raw 32767 gives 32767*200/65535 ≈
                 // 100.0 and raw -32768 gives ≈ -100.0, which the clamp below then limits to t_min.
-                dat1 = (double)data * (double)t_max * 2/ 65535;
+                dat1 = (double)data * t_max * 2/ 65535;
 
                 temp = (float)Math.Round(dat1, 2);
 
@@ -723,9 +723,7 @@ namespace CPMUtility
 		/// </summary>
 		private float TOX(float a1)
 		{
-			float x1;
-			x1 = 5 + (pictureBox1.Width - 10) / 60.0f * a1;
-			return x1;
+			return 5 + (pictureBox1.Width - 10) / 60.0f * a1;
 		}
 		/// <summary>
 		/// Maps ±t_max to the dashed top and bottom lines. At height 250, (250-10)/2 is integer
@@ -733,9 +731,7 @@ namespace CPMUtility
 		/// </summary>
 		private float TOY(float b1)
 		{
-			float y1;
-			y1 = pictureBox1.Height / 2 - ((pictureBox1.Height - 10) / 2) / (float)(t_max ) * b1;
-			return y1;
+			return pictureBox1.Height / 2 - ((pictureBox1.Height - 10) / 2) / (float)(t_max ) * b1;
 		}
         /// <summary>
         /// Redraws the axes for the current t_max. The fixed pixel coordinates assume the 340x250
@@ -753,7 +749,7 @@ namespace CPMUtility
             label12.Text = (temp * 3).ToString() + " °C";
             label13.Text = (temp * 2).ToString() + " °C";
             label14.Text = (temp).ToString() + " °C";
-            label15.Text = ("0" + "°C").ToString();
+            label15.Text = "0" + "°C";
             label16.Text = (-temp).ToString() + " °C";
             label17.Text = (-(temp * 2)).ToString() + " °C";
             label18.Text = (-(temp * 3)).ToString() + " °C";

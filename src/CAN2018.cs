@@ -397,7 +397,7 @@ namespace CPMUtility
             p = new Pen(Color.Blue, 1);
             // Each gridline step is a quarter of v_max. Example: v_max 10 gives labels 7.5, 5,
             // 2.5.
-            double DD = (double)v_max / 4;
+            double DD = v_max / 4;
             int mode = comboBox1.SelectedIndex;
             switch (mode)
             {
@@ -543,9 +543,7 @@ namespace CPMUtility
         /// </summary>
         private float TOX(float a1)
         {
-            float x;
-            x = 5 + ((((pictureBox1.Width - 10) / (60f)) * a1));
-            return x;
+            return 5 + (pictureBox1.Width - 10) / 60f * a1;
         }
         /// <summary>
         /// Maps +v_max to y=5, 0 to the centre, and -v_max to height-5. Example: height 190 and
@@ -553,9 +551,7 @@ namespace CPMUtility
         /// </summary>
         private float TOY(float b1)
         {
-            float y;
-            y = pictureBox1.Height / 2 - (((pictureBox1.Height - 10) / 2) / ((float)v_max)) * b1;
-            return y;
+            return pictureBox1.Height / 2 - ((pictureBox1.Height - 10) / 2) / v_max * b1;
         }
 
         private void CAN2018_Paint(object sender, PaintEventArgs e)

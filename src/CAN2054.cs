@@ -412,11 +412,9 @@ namespace CPMUtility
 			
 			table.Rows.Add(row);
 
-			int b=this.table.Rows.Count-1;
-
 			// Moves the grid's current row to the newest entry so it stays in view as rows are
 			// appended.
-			dataGridView2.CurrentRowIndex=b;
+			dataGridView2.CurrentRowIndex=table.Rows.Count-1;
 	
 			}
 				
@@ -568,14 +566,12 @@ namespace CPMUtility
 			
 			// The whole byte is sent, so the other outputs are rewritten with their cached values.
 			// If the cache is stale, other outputs change too.
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             // One byte is written, unlike the two-byte timer write.
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -611,13 +607,11 @@ namespace CPMUtility
 				btn_DO1.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -649,13 +643,11 @@ namespace CPMUtility
 				btn_DO2.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -687,13 +679,11 @@ namespace CPMUtility
 				btn_DO3.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -725,13 +715,11 @@ namespace CPMUtility
 				btn_DO4.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -763,13 +751,11 @@ namespace CPMUtility
 				btn_DO5.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -801,13 +787,11 @@ namespace CPMUtility
 				btn_DO6.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;
@@ -839,13 +823,11 @@ namespace CPMUtility
 				btn_DO7.Text="on";
 			}
 			
-			byte value=(byte)(DO_data);
-			
 			index = 0x6200;
 			subindex = 0x1;
             ushort tdlen=0x1;   
        
-        	writedata[0]=value;
+        	writedata[0]=(byte)DO_data;
 			writedata[1]=0;
 			writedata[2]=0;
 			writedata[3]=0;

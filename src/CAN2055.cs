@@ -486,8 +486,7 @@ namespace CPMUtility
 
                 // Moving the current row to the last index keeps the newest reading in view. Rows
                 // are never removed while polling.
-                int rowsCount = Table.Rows.Count - 1;
-                dataGridView2.CurrentRowIndex = rowsCount;
+                dataGridView2.CurrentRowIndex = Table.Rows.Count - 1;
 	       }
         }
 
@@ -531,7 +530,7 @@ namespace CPMUtility
             // its low byte is ever sent. A failed read keeps it as it was.
             if (MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out ret_len, ret_data) == 0)
             {
-                DO_data = (uint)ret_data[0];
+                DO_data = ret_data[0];
             }
 
             // Each bit sets both the LED and the button caption. A lit output shows "off", because
@@ -631,7 +630,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             // The caption, not DO_data, decides the direction. "on" sets bit 0, and anything else
@@ -652,11 +650,10 @@ namespace CPMUtility
                 btn_DO0.Text = "on";
             }
 
-            setData = (byte)DO_data; 
             main_idx = 0x6200;
             sub_idx = 0x01; //第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -679,7 +676,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             if(btn_DO1.Text=="on")
@@ -696,11 +692,10 @@ namespace CPMUtility
                 btn_DO1.Text="on";
             }
 
-            setData=(byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01;//第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -720,7 +715,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             if(btn_DO2.Text=="on")
@@ -737,11 +731,10 @@ namespace CPMUtility
                 btn_DO2.Text="on";
             }
 
-            setData=(byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01;//第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -761,7 +754,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             if(btn_DO3.Text=="on")
@@ -778,11 +770,10 @@ namespace CPMUtility
                 btn_DO3.Text="on";
             }
 
-            setData=(byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01;//第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -802,7 +793,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             if(btn_DO4.Text=="on")
@@ -819,11 +809,10 @@ namespace CPMUtility
                 btn_DO4.Text="on";
             }
 
-            setData=(byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01; //第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -843,7 +832,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
             if (btn_DO5.Text == "on")
             {
@@ -859,11 +847,10 @@ namespace CPMUtility
                 btn_DO5.Text = "on";
             }
 
-            setData = (byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01; //第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -883,7 +870,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             if(btn_DO6.Text=="on")
@@ -900,11 +886,10 @@ namespace CPMUtility
                 btn_DO6.Text="on";
             }
 
-            setData=(byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01; //第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
@@ -924,7 +909,6 @@ namespace CPMUtility
 
             UInt16 data_len = 1;
             byte[] Data_Array = new byte[4];
-            byte setData;
             byte[] ret_data = new byte[100];
 
             if(btn_DO7.Text=="on")
@@ -941,11 +925,10 @@ namespace CPMUtility
                 btn_DO7.Text="on";
             }
 
-            setData=(byte)DO_data;
             main_idx = 0x6200;
             sub_idx = 0x01; //第一個DO
             data_len = 1;
-            Data_Array[0] = setData;
+            Data_Array[0] = (byte)DO_data;
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;

@@ -349,8 +349,6 @@ namespace CPMUtility
                         DIdata[i] = (data[0] & (int)(Math.Pow(2, i))) >> i;
                     }
 
-                    int k;
-                  
                             row = table.NewRow();
                             row["DI0"] = DIdata[0];
                             row["DI1"] = DIdata[1];
@@ -359,8 +357,7 @@ namespace CPMUtility
                             table.Rows.Add(row);
                             // The grid's current row is moved to the newest row so the latest
                             // sample stays in view.
-                            k = (this.table.Rows.Count - 1);
-                            this.dataGridView2.CurrentRowIndex = k;
+                            this.dataGridView2.CurrentRowIndex = this.table.Rows.Count - 1;
 
                   
 
@@ -490,12 +487,10 @@ namespace CPMUtility
             }
             // DO_data has only its low byte set, so the cast keeps all four output bits. Only one
             // byte is sent, because ByteWrite is 1.
-            byte tmp1 = (byte)DO_data;
-
             Index = 0x6200;
             SubIndex = 1;
             ByteWrite = 1;            
-            OutData[0] = tmp1;
+            OutData[0] = (byte)DO_data;
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
@@ -529,12 +524,10 @@ namespace CPMUtility
                 drawLed(0x67, 0x0A, false);
                 this.btn_DO1.Text = "on";
             }
-            byte tmp1 = (byte)DO_data;
-
             Index = 0x6200;
             SubIndex = 1;
             ByteWrite = 1;            
-            OutData[0] = tmp1;
+            OutData[0] = (byte)DO_data;
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
@@ -567,12 +560,10 @@ namespace CPMUtility
                 drawLed(0xB7, 0x0A, false);
                 this.btn_DO2.Text = "on";
             }
-            byte tmp1 = (byte)DO_data;  
-          
             Index = 0x6200;
             SubIndex = 1;
             ByteWrite = 1;            
-            OutData[0] = tmp1;
+            OutData[0] = (byte)DO_data;
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
@@ -605,12 +596,10 @@ namespace CPMUtility
                 drawLed(0x107, 0x0A, false);
                 this.btn_DO3.Text = "on";
             }
-            byte tmp1 = (byte)DO_data;
-
             Index = 0x6200;
             SubIndex = 1;
             ByteWrite = 1;
-            OutData[0] = tmp1;
+            OutData[0] = (byte)DO_data;
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
