@@ -623,7 +623,7 @@ namespace CPMUtility
                 {
                     _Ret = I8123_InitMaster(SlotNo, Node, BaudRate, BlockMode);
 
-                    if (_Ret == 0)
+                    if (_Ret == _00_CPM_NoError)
                     {
                         // The delegates are stored in fields before they are installed, so the
                         // garbage collector cannot reclaim them while the driver holds their
@@ -645,7 +645,7 @@ namespace CPMUtility
                     // this call.
                     _Ret = I87123_InitMaster(SlotNo, Port_Handle, Node, BaudRate, BlockMode);
 
-                    if (_Ret == 0)
+                    if (_Ret == _00_CPM_NoError)
                     {
                         NMTHandle = UserNMTErrISR;
                         EMCYHandle = UserEMCYISR;

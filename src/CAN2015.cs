@@ -637,7 +637,7 @@ namespace CPMUtility
             }
             Status = MForm.API.GetPDOLastData(CobID, out IsNew, out DataLength, RecByte);
 
-            if (Status == 0 && IsNew != 0)
+            if (Status == APIClass._00_CPM_NoError && IsNew != 0)
             {
                 // Each channel is a little-endian 16-bit pair in the 8-byte frame. Channel n uses
                 // bytes 2(n mod 4) and 2(n mod 4)+1. For example, channel 5 reads RecByte[3]*256 +

@@ -347,7 +347,7 @@ namespace CPMUtility
             // Channels 0..3 arrive on 0x280 + node, 4..7 on 0x380 + node and 8..9 on 0x480 + node.
             CobID = (ushort)(0x280 + 0x100 * (channel / 4) + NodeNo);
             Ret = MForm.API.GetPDOLastData(CobID, out IsNew, out DLen, Data);
-            if (Ret == 0 && IsNew != 0)
+            if (Ret == APIClass._00_CPM_NoError && IsNew != 0)
             {
                 // Four channels per frame, each a signed little-endian 16-bit word; 32767 is the
                 // full scale of the range.

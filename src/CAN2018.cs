@@ -478,7 +478,7 @@ namespace CPMUtility
             }
 
             Ret = MForm.API.GetPDOLastData(CobID, out IsNew, out Len, DataBlockBuffer);
-            if (Ret == 0 && IsNew != 0)
+            if (Ret == APIClass._00_CPM_NoError && IsNew != 0)
             {
                 // Each frame carries four channels as little-endian 16-bit words. The channel's
                 // word starts at byte 2*(ChIndex%4).

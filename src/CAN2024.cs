@@ -169,7 +169,7 @@ namespace CPMUtility
             byte[] RData = new byte[100];
 
             Ret = MForm.API.SDOReadData(MForm.API.NodeNo, 0x6411, (byte)(comboBox_AO.SelectedIndex + 1), out RDLen, RData);
-            if (Ret != 0)
+            if (Ret != APIClass._00_CPM_NoError)
             {
                 MessageBox.Show("Read failed, error " + Ret);
                 return;

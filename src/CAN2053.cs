@@ -130,7 +130,7 @@ namespace CPMUtility
             // TPDO1 of the node, COB-ID 0x180 + node: DI0..DI7 are the bits of byte 0 and
             // DI8..DI15 the bits of byte 1.
             Ret = MForm.API.GetPDOLastData((ushort)(0x180 + NodeNo), out IsNew, out DLen, Data);
-            if (Ret == 0 && IsNew != 0)
+            if (Ret == APIClass._00_CPM_NoError && IsNew != 0)
             {
                 DataRow row = table.NewRow();
                 for (int i = 0; i < 16; i++)

@@ -390,7 +390,7 @@ namespace CPMUtility
 			
 			// A nonzero return or no new frame means no frame is available yet. The tick then adds
 			// no row, so the grid only grows when data arrives.
-			if(r==0 && isnew!=0)
+			if(r==APIClass._00_CPM_NoError && isnew!=0)
 			{				
 			
 			for(int i=0;i<8;i++)
@@ -458,7 +458,7 @@ namespace CPMUtility
 				
 			// Only the first byte is kept, and only from a read that succeeded. DO_data is the
 			// cached output image that every toggle button modifies and writes back.
-			if(MForm.API.SDOReadData(MForm.API.NodeNo,index,subindex,out dummy,data)==0)
+			if(MForm.API.SDOReadData(MForm.API.NodeNo,index,subindex,out dummy,data)==APIClass._00_CPM_NoError)
 			{
 				DO_data = data[0];
 			}
@@ -576,7 +576,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				// The module did not take the write: the bit goes back and the page shows the
 				// module's outputs again.
@@ -616,7 +616,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x02;
 				DO_Status();
@@ -652,7 +652,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x04;
 				DO_Status();
@@ -688,7 +688,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x08;
 				DO_Status();
@@ -724,7 +724,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x10;
 				DO_Status();
@@ -760,7 +760,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x20;
 				DO_Status();
@@ -796,7 +796,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x40;
 				DO_Status();
@@ -832,7 +832,7 @@ namespace CPMUtility
 			writedata[2]=0;
 			writedata[3]=0;
             
-        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != 0)
+        	if (MForm.API.SDOWriteData(MForm.API.NodeNo,index,subindex,tdlen,writedata,out  rdlen, data) != APIClass._00_CPM_NoError)
 			{
 				DO_data ^= 0x80;
 				DO_Status();

@@ -462,7 +462,7 @@ namespace CPMUtility
 
 	        // Nonzero retValue or no new frame adds no row, so a tick with no received PDO
 	        // leaves the grid unchanged.
-	        if(retValue==0 && is_new!=0)
+	        if(retValue==APIClass._00_CPM_NoError && is_new!=0)
 	        {
 		        for(int i=0;i<8;i++)
 		        {
@@ -528,7 +528,7 @@ namespace CPMUtility
             //發送SDO
             // DO_data is the shadow copy of the eight outputs that every toggle button edits. Only
             // its low byte is ever sent. A failed read keeps it as it was.
-            if (MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out ret_len, ret_data) == 0)
+            if (MForm.API.SDOReadData(MForm.API.NodeNo, main_idx, sub_idx, out ret_len, ret_data) == APIClass._00_CPM_NoError)
             {
                 DO_data = ret_data[0];
             }
@@ -658,7 +658,7 @@ namespace CPMUtility
             Data_Array[2] = 0;
             Data_Array[3] = 0;
             // The whole output byte goes in one SDO write to 0x6200 sub 1.
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 // The module did not take the write: the bit goes back and the page shows the
                 // module's outputs again.
@@ -699,7 +699,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x02;
                 DO_Status();
@@ -738,7 +738,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x04;
                 DO_Status();
@@ -777,7 +777,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x08;
                 DO_Status();
@@ -816,7 +816,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x10;
                 DO_Status();
@@ -854,7 +854,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx, data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x20;
                 DO_Status();
@@ -893,7 +893,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x40;
                 DO_Status();
@@ -932,7 +932,7 @@ namespace CPMUtility
             Data_Array[1] = 0;
             Data_Array[2] = 0;
             Data_Array[3] = 0;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, main_idx, sub_idx,data_len, Data_Array, out ret_len, ret_data) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x80;
                 DO_Status();

@@ -157,7 +157,7 @@ namespace CPMUtility
 
             for (byte SubIndex = 1; SubIndex <= outputs / 8; SubIndex++)
             {
-                if (MForm.API.SDOReadData(MForm.API.NodeNo, 0x6200, SubIndex, out RDLen, RData) == 0)
+                if (MForm.API.SDOReadData(MForm.API.NodeNo, 0x6200, SubIndex, out RDLen, RData) == APIClass._00_CPM_NoError)
                 {
                     int shift = 8 * (SubIndex - 1);
                     DO_data = DO_data & ~(0xFFu << shift) | (uint)RData[0] << shift;
@@ -199,7 +199,7 @@ namespace CPMUtility
             SubIndex = (byte)(i / 8 + 1);
             TDLen = 1;
             TData[0] = (byte)(DO_data >> (8 * (i / 8)));
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, TData, out RDLen, RData) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, TDLen, TData, out RDLen, RData) != APIClass._00_CPM_NoError)
             {
                 // The module did not take the write: the bit goes back and the page shows the
                 // module's outputs again.

@@ -334,7 +334,7 @@ namespace CPMUtility
             Ret = MForm.API.GetPDOLastData(ID, out IsNew, out MsgLen, data);
 
 
-            if (Ret == 0)
+            if (Ret == APIClass._00_CPM_NoError)
             {
                 // A nonzero result or a zero IsNew adds no row, so the grid only grows when a new
                 // sample is reported for this ID.
@@ -405,7 +405,7 @@ namespace CPMUtility
             Index = 0x6200;
             SubIndex = 1;
 
-            if (MForm.API.SDOReadData(MForm.API.NodeNo, Index, SubIndex, out ByteRead, InData) == 0)
+            if (MForm.API.SDOReadData(MForm.API.NodeNo, Index, SubIndex, out ByteRead, InData) == APIClass._00_CPM_NoError)
             {
                 DO_data = InData[0];
             }
@@ -494,7 +494,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != APIClass._00_CPM_NoError)
             {
                 // The module did not take the write: the bit goes back and the page shows the
                 // module's outputs again.
@@ -531,7 +531,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x02;
                 DO_Status();
@@ -567,7 +567,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x04;
                 DO_Status();
@@ -603,7 +603,7 @@ namespace CPMUtility
             OutData[1] = 0x00;
             OutData[2] = 0x00;
             OutData[3] = 0x00;
-            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != 0)
+            if (MForm.API.SDOWriteData(MForm.API.NodeNo, Index, SubIndex, ByteWrite, OutData, out ByteRead, InData) != APIClass._00_CPM_NoError)
             {
                 DO_data ^= 0x08;
                 DO_Status();
