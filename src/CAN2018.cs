@@ -269,7 +269,7 @@ namespace CPMUtility
             this.Controls.Add(this.Btn_SendStopMsg);
             this.Controls.Add(this.Btn_SendCANMsg);
             this.Controls.Add(this.pictureBox1);
-            this.Name = "Form2";
+            this.Name = "CAN2018";
             this.Text = "Demo";
             this.Paint += new System.Windows.Forms.PaintEventHandler(CAN2018_Paint);
             this.groupBox1.ResumeLayout(false);

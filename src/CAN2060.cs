@@ -205,7 +205,7 @@ namespace CPMUtility
             this.Controls.Add(this.Btn_SendStopMsg);
             this.Controls.Add(this.Btn_SendCANMsg);
             this.Controls.Add(this.get_status);
-            this.Name = "Form2";
+            this.Name = "CAN2060";
             this.Text = "Demo";
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.CAN2060_Paint);
             this.ResumeLayout(false);
