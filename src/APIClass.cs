@@ -586,9 +586,6 @@ namespace CPMUtility
         {
             UInt16 _Ret;
 
-            NMTErrISR NMTHandle;
-            EMCYISR EMCYHandle;
-
             switch (BaudRate)
             {
                 case 0:
@@ -628,14 +625,12 @@ namespace CPMUtility
                         // The delegates are stored in fields before they are installed, so the
                         // garbage collector cannot reclaim them while the driver holds their
                         // pointers.
-                        NMTHandle = UserNMTErrISR;
-                        EMCYHandle = UserEMCYISR;
-                        KeptNMTHandle[SlotNo] = NMTHandle;
-                        KeptEMCYHandle[SlotNo] = EMCYHandle;
+                        KeptNMTHandle[SlotNo] = UserNMTErrISR;
+                        KeptEMCYHandle[SlotNo] = UserEMCYISR;
                         // The install results are not checked. A failed install leaves the rings
                         // empty rather than raising an error.
-                        I8123_InstallNMTErrISR(SlotNo, NMTHandle);
-                        I8123_InstallEMCYISR(SlotNo, EMCYHandle);
+                        I8123_InstallNMTErrISR(SlotNo, KeptNMTHandle[SlotNo]);
+                        I8123_InstallEMCYISR(SlotNo, KeptEMCYHandle[SlotNo]);
                     }
                     return _Ret;
                 }
@@ -647,12 +642,10 @@ namespace CPMUtility
 
                     if (_Ret == _00_CPM_NoError)
                     {
-                        NMTHandle = UserNMTErrISR;
-                        EMCYHandle = UserEMCYISR;
-                        KeptNMTHandle[SlotNo] = NMTHandle;
-                        KeptEMCYHandle[SlotNo] = EMCYHandle;
-                        I87123_InstallNMTErrISR(SlotNo, NMTHandle);
-                        I87123_InstallEMCYISR(SlotNo, EMCYHandle);
+                        KeptNMTHandle[SlotNo] = UserNMTErrISR;
+                        KeptEMCYHandle[SlotNo] = UserEMCYISR;
+                        I87123_InstallNMTErrISR(SlotNo, KeptNMTHandle[SlotNo]);
+                        I87123_InstallEMCYISR(SlotNo, KeptEMCYHandle[SlotNo]);
                     }
                     return _Ret;
                 }
